@@ -1,0 +1,8 @@
+using DiscoveryJournal.Core;
+using DiscoveryJournal.UI;
+using HarmonyLib;
+using UnityEngine;
+
+namespace DiscoveryJournal.Patches
+{
+}

@@ -1,0 +1,7 @@
+using DiscoveryJournal.Core;
+using DiscoveryJournal.Models;
+using HarmonyLib;
+
+namespace DiscoveryJournal.Patches
+{
+}

@@ -1,0 +1,7 @@
+using DiscoveryJournal.UI;
+using HarmonyLib;
+using UnityEngine;
+
+namespace DiscoveryJournal.Patches
+{
+}
