@@ -31,9 +31,9 @@ namespace DiscoveryJournal
 
         private void OnDestroy()
         {
-            // _harmony stays null if Awake never ran; UnpatchSelf removes only patches registered
-            // under this plugin's GUID.
-            _harmony?.UnpatchSelf();
+            // _harmony stays null if Awake never ran; given this plugin's GUID, UnpatchAll removes
+            // only the patches registered under it.
+            _harmony?.UnpatchAll(PluginGuid);
         }
     }
 }
