@@ -60,8 +60,8 @@ namespace DiscoveryJournal.Example
             Localization.instance = new Localization();
             foreach (Type type in new[]
             {
-                typeof(EventSystem), typeof(GameCamera), typeof(Hud), typeof(MessageHud), typeof(Minimap),
-                typeof(Chat), typeof(InventoryGui), typeof(ObjectDB), typeof(Menu)
+                typeof(GameCamera), typeof(Hud), typeof(MessageHud), typeof(Minimap), typeof(Chat),
+                typeof(InventoryGui), typeof(ObjectDB), typeof(Menu), typeof(EventSystem)
             })
             {
                 new GameObject(type.Name).AddComponent(type);
