@@ -6,10 +6,8 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class Hud : MonoBehaviour
+public class Hud : Singleton<Hud>
 {
-    public static Hud instance;
-
     public GameObject m_crosshair;
     public GameObject m_crosshairBow;
     public GameObject m_pieceHealthRoot;
@@ -21,21 +19,13 @@ public class Hud : MonoBehaviour
     /// </summary>
     public string m_hoverTarget = string.Empty;
 
-    void Awake()
+    protected override void Awake()
     {
-        instance = this;
+        base.Awake();
         m_crosshair = new GameObject("Crosshair");
         m_crosshairBow = new GameObject("CrosshairBow");
         m_pieceHealthRoot = new GameObject("PieceHealth");
         m_hoverName = new GameObject("HoverName").AddComponent<Text>();
-    }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
     }
 
     void Update()
@@ -58,10 +48,8 @@ public class Hud : MonoBehaviour
     }
 }
 
-public class MessageHud : MonoBehaviour
+public class MessageHud : Singleton<MessageHud>
 {
-    public static MessageHud instance;
-
     public readonly Queue<string> m_unlockMessages = new Queue<string>();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -71,43 +59,15 @@ public class MessageHud : MonoBehaviour
         m_unlockMessages.Enqueue(text);
         System.Console.WriteLine($"[Message:Game] {text}");
     }
-
-    void Awake()
-    {
-        instance = this;
-    }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
-    }
 }
 
-public class Chat : MonoBehaviour
+public class Chat : Singleton<Chat>
 {
-    public static Chat instance;
-
     bool m_focused;
 
     public bool HasFocus()
     {
         return m_focused;
-    }
-
-    void Awake()
-    {
-        instance = this;
-    }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
     }
 
     void Update()
@@ -119,10 +79,8 @@ public class Chat : MonoBehaviour
     }
 }
 
-public class Minimap : MonoBehaviour
+public class Minimap : Singleton<Minimap>
 {
-    public static Minimap instance;
-
     public MapMode m_mode = MapMode.Small;
 
     /// <summary>
@@ -153,19 +111,6 @@ public class Minimap : MonoBehaviour
         m_mode = mode;
     }
 
-    void Awake()
-    {
-        instance = this;
-    }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
-    }
-
     void Update()
     {
         if (ZInput.GetButtonDown("Map"))
@@ -175,28 +120,13 @@ public class Minimap : MonoBehaviour
     }
 }
 
-public class Menu : MonoBehaviour
+public class Menu : Singleton<Menu>
 {
-    static Menu instance;
-
     bool m_visible;
 
     public static bool IsVisible()
     {
         return instance != null && instance.m_visible;
-    }
-
-    void Awake()
-    {
-        instance = this;
-    }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
     }
 
     void Update()
@@ -211,22 +141,8 @@ public class Menu : MonoBehaviour
 /// <summary>
 /// Exists only while the settings screen is open.
 /// </summary>
-public class Settings : MonoBehaviour
+public class Settings : Singleton<Settings>
 {
-    public static Settings instance;
-
-    void Awake()
-    {
-        instance = this;
-    }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
-    }
 }
 
 // Each of these screens is visible while an active one exists.
@@ -267,6 +183,27 @@ public class Console : MonoBehaviour
     public static bool IsVisible()
     {
         return Screens.AnyOpen<Console>();
+    }
+}
+
+/// <summary>
+/// The game's screens and managers keep their one live instance in a static field.
+/// </summary>
+public class Singleton<T> : MonoBehaviour where T : Singleton<T>
+{
+    public static T instance;
+
+    protected virtual void Awake()
+    {
+        instance = (T)this;
+    }
+
+    protected virtual void OnDestroy()
+    {
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
 }
 

@@ -37,24 +37,9 @@ public class Piece : MonoBehaviour
     public Sprite m_icon;
 }
 
-public class ObjectDB : MonoBehaviour
+public class ObjectDB : Singleton<ObjectDB>
 {
-    public static ObjectDB instance;
-
     public List<GameObject> m_items = new List<GameObject>();
-
-    void Awake()
-    {
-        instance = this;
-    }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
-    }
 }
 
 public class Inventory
@@ -62,10 +47,8 @@ public class Inventory
     public List<ItemDrop.ItemData> m_items = new List<ItemDrop.ItemData>();
 }
 
-public class InventoryGui : MonoBehaviour
+public class InventoryGui : Singleton<InventoryGui>
 {
-    public static InventoryGui instance;
-
     public Inventory m_playerInventory = new Inventory();
     public Inventory m_containerInventory = new Inventory();
     public ItemDrop.ItemData m_dragItem;
@@ -92,9 +75,9 @@ public class InventoryGui : MonoBehaviour
         m_craftButtonHeld = false;
     }
 
-    void Awake()
+    protected override void Awake()
     {
-        instance = this;
+        base.Awake();
 
         // The player's grid as a UI element in the lower-left quarter of the screen: a press on it
         // picks up its first item, or puts down the one being dragged.
@@ -104,13 +87,9 @@ public class InventoryGui : MonoBehaviour
         m_grid.SetActive(false);
     }
 
-    void OnDestroy()
+    protected override void OnDestroy()
     {
-        if (instance == this)
-        {
-            instance = null;
-        }
-
+        base.OnDestroy();
         Destroy(m_grid);
     }
 

@@ -95,7 +95,11 @@ namespace UnityEngine
             {
                 if (behaviour != null && behaviour.isActiveAndEnabled)
                 {
-                    GUI.BeginPass();
+                    if (method == "OnGUI")
+                    {
+                        GUI.BeginPass();
+                    }
+
                     Invoke(behaviour, method);
                 }
             }
