@@ -73,7 +73,7 @@ namespace DiscoveryJournal.Example
                 new ItemDrop.ItemData { m_shared = { m_name = "$item_torch" } });
             foreach (string[] thing in File.Exists(_registryFile)
                 ? File.ReadAllLines(_registryFile).Select(l => l.Split(' ', 3))
-                : new string[0][])
+                : Array.Empty<string[]>())
             {
                 Register(thing[0], thing[1], thing[2], out _);
             }
@@ -89,6 +89,7 @@ namespace DiscoveryJournal.Example
             }
 
             Spawn();
+            Engine.RunFrame();
         }
 
         /// <summary>
@@ -196,12 +197,15 @@ namespace DiscoveryJournal.Example
 
         /// <summary>
         /// As the game does when the character spawns: the player becomes the local one and its
-        /// character is loaded.
+        /// character is loaded, when there is one.
         /// </summary>
         void Spawn()
         {
             Player.m_localPlayer = _player;
-            _player.Load(_characterFile);
+            if (File.Exists(_characterFile))
+            {
+                _player.Load(_characterFile);
+            }
         }
 
         /// <summary>

@@ -25,7 +25,6 @@ namespace DiscoveryJournal.Tests
             Folder = Path.Combine(Path.GetTempPath(), "discovery-journal-" + Guid.NewGuid().ToString("N"));
             System.Console.SetOut(_output);
             Host = new GameHost(Folder);
-            Engine.RunFrame();
         }
 
         public string Folder { get; }
@@ -87,7 +86,6 @@ namespace DiscoveryJournal.Tests
             }
 
             Host = new GameHost(Folder);
-            Engine.RunFrame();
         }
 
         public void Dispose()

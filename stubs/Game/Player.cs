@@ -30,11 +30,6 @@ public class Player : MonoBehaviour
     public void Load(string characterFile)
     {
         m_customData.Clear();
-        if (!File.Exists(characterFile))
-        {
-            return;
-        }
-
         foreach (string[] pair in File.ReadAllLines(characterFile).Select(line => line.Split(' ')))
         {
             if (pair.Length == 2)
