@@ -210,7 +210,7 @@ namespace DiscoveryJournal.Tests
         }
 
         [Fact]
-        public void OpenWindowHoldsTheGameBackUntilAHigherUiOpensOrItCloses()
+        public void OpenWindowHoldsTheGameBackAndAHigherUiGetsAllButThePlayersInput()
         {
             using World world = new World();
             world.Run("key Tab", "click 300 700");
@@ -239,7 +239,8 @@ namespace DiscoveryJournal.Tests
 
             world.Click("Clear");
             world.Run("key M", "scroll 2");
-            Assert.True(player.InputTaken && controller.InputTaken && Hud.instance.m_crosshair.activeSelf);
+            Assert.False(player.InputTaken || controller.InputTaken);
+            Assert.True(Hud.instance.m_crosshair.activeSelf);
             Assert.Equal(2f, Resources.FindObjectsOfTypeAll<GameCamera>().Single().LastScroll);
             toggle.OnSubmit(null);
             Assert.True(toggle.isOn);

@@ -171,7 +171,7 @@ namespace DiscoveryJournal.Patches
         [HarmonyPostfix]
         private static void Postfix(ref bool __result)
         {
-            if (DiscoveryHud.OwnsUiFocus)
+            if (DiscoveryHud.BlocksGameplayInput)
             {
                 __result = false;
             }
@@ -187,7 +187,7 @@ namespace DiscoveryJournal.Patches
         [HarmonyPrefix]
         private static bool Prefix(ref bool __result)
         {
-            if (!DiscoveryHud.OwnsUiFocus)
+            if (!DiscoveryHud.BlocksGameplayInput)
             {
                 return true;
             }
