@@ -135,7 +135,9 @@ namespace DiscoveryJournal.Example
                     Screen.height = (int)numbers[1];
                     break;
                 case "show" when words.Length == 1:
-                    // What the last frame drew and left, with no frame of its own.
+                    // A frame with no input first, so that what the game does in answer to the
+                    // plug-in's last answer is shown too.
+                    Engine.RunFrame();
                     foreach (DrawnControl control in Engine.Drawn.Where(c => c.Kind != "Texture"))
                     {
                         System.Console.WriteLine(control);
@@ -170,14 +172,19 @@ namespace DiscoveryJournal.Example
         /// </summary>
         public string Status()
         {
-            ItemDrop.ItemData dragItem = InventoryGui.instance.m_dragItem;
+            InventoryGui inventory = InventoryGui.instance;
+            ItemDrop.ItemData dragItem = inventory.m_dragItem;
+            GameObject selected = EventSystem.current.currentSelectedGameObject;
             string hits = string.Join(",", EventSystem.current.LastHits.Select(hit => hit.gameObject.name));
             return $"player input: {_player.InputTaken} | controller input: {_player.gameObject.GetComponent<PlayerController>().InputTaken}" +
                 $" | cursor: {Cursor.lockState}, visible {Cursor.visible} | crosshair: {Hud.instance.m_crosshair.activeSelf}" +
                 $" | hover: \"{Hud.instance.m_hoverName.text}\" | chat focus: {Chat.instance.HasFocus()}" +
-                $" | map: {Minimap.instance.m_mode} | scroll taken: {Resources.FindObjectsOfTypeAll<GameCamera>().First().LastScroll}" +
+                FormattableString.Invariant($" | map: {Minimap.instance.m_mode} | camera distance: {Resources.FindObjectsOfTypeAll<GameCamera>().First().m_distance:0.#}") +
                 $" | drag: {(dragItem == null ? "none" : Localization.instance.Localize(dragItem.m_shared.m_name))}" +
-                $" | UI hits: {(hits.Length == 0 ? "none" : hits)}";
+                $" | UI hits: {(hits.Length == 0 ? "none" : hits)}" +
+                $" | selected: {(selected == null ? "none" : selected.name)} | toggle: {inventory.m_toggle.isOn}" +
+                FormattableString.Invariant($" | slider: {inventory.m_slider.value:0.00} | scrollbar: {inventory.m_scrollbar.value:0.00}") +
+                FormattableString.Invariant($" | scroll rect: {inventory.m_scrollRect.contentPosition.x:0.#}, {inventory.m_scrollRect.contentPosition.y:0.#}");
         }
 
         static KeyCode ParseKey(string name)

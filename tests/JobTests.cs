@@ -8,7 +8,6 @@ using DiscoveryJournal.UI;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 namespace DiscoveryJournal.Tests
@@ -118,12 +117,23 @@ namespace DiscoveryJournal.Tests
         public void TabsCountEntriesShowRowsAndAreMarkedReadWhenLeft()
         {
             using World world = new World();
-            world.Run("unlock $msg_newmaterial $item_wood Wood", "unlock $msg_newpiece $piece_bench Bench", "key J");
+            world.Run("unlock $msg_newmaterial $item_wood Wood", "unlock $msg_newpiece $piece_bench Bench");
+            foreach (string material in new[] { "Stone", "Flint", "Resin", "Tin" })
+            {
+                world.Run($"unlock $msg_newmaterial $item_{material} {material}");
+            }
 
-            Assert.All(new[] { "Recipes (0)", "Build Pieces (1)", "Items (0)", "Materials (1)" }, tab => Assert.True(world.Shows(tab)));
-            Assert.Equal(new[] { "Wood" }, World.Rows);
+            world.Run("key J");
+
+            Assert.All(new[] { "Recipes (0)", "Build Pieces (1)", "Items (0)", "Materials (5)" }, tab => Assert.True(world.Shows(tab)));
+            Assert.Equal(new[] { "Wood", "Stone", "Flint" }, World.Rows);
             Assert.True(world.Shows("NEW"));
             Assert.Contains(Engine.Drawn, control => control.Text == "Wood icon");
+
+            // The wheel turned toward the player scrolls the list down.
+            world.Click("Wood");
+            world.Run("scroll -3");
+            Assert.Equal(new[] { "Stone", "Flint", "Resin", "Tin" }, World.Rows);
 
             world.Click("Build Pieces (1)");
 
@@ -213,25 +223,31 @@ namespace DiscoveryJournal.Tests
         public void OpenWindowHoldsTheGameBackAndAHigherUiGetsAllButThePlayersInput()
         {
             using World world = new World();
-            world.Run("key Tab", "click 300 700");
-            Assert.NotNull(InventoryGui.instance.m_dragItem);
-
-            world.Run("key J", "click 300 700", "key Tab", "scroll 2", "key Return");
-
+            InventoryGui inventory = InventoryGui.instance;
             Player player = Player.m_localPlayer;
             PlayerController controller = player.gameObject.GetComponent<PlayerController>();
+            GameCamera camera = Resources.FindObjectsOfTypeAll<GameCamera>().Single();
+            world.Run("key Tab", "click 300 700");
+            Assert.NotNull(inventory.m_dragItem);
+
+            // The inventory's Toggle is at (1100, 600), its Slider at (1200, 665), its ScrollRect
+            // at (1400, 880) and its Scrollbar at x 1875. A press selects one only while the
+            // window is closed.
+            string[] pointerInput = { "click 1400 880", "scroll 2", "drag 1875 1000 1875 810" };
+            world.Run("click 1100 600", "key J", "key Space", "key J", "click 1200 665", "key J", "key RightArrow");
+            world.Run(pointerInput);
+            world.Run("click 300 700", "key Tab", "key Return");
+
             Assert.False(player.InputTaken);
             Assert.False(controller.InputTaken);
             Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
-            Assert.Equal(0f, Resources.FindObjectsOfTypeAll<GameCamera>().Single().LastScroll);
+            Assert.Equal(4f, camera.m_distance);
             Assert.False(Chat.instance.HasFocus());
             Assert.False(Hud.instance.m_crosshair.activeSelf || Hud.instance.m_crosshairBow.activeSelf || Hud.instance.m_pieceHealthRoot.activeSelf);
             Assert.Equal(string.Empty, Hud.instance.m_hoverName.text);
-            Assert.Null(InventoryGui.instance.m_dragItem);
+            Assert.Null(inventory.m_dragItem);
             Assert.Empty(EventSystem.current.LastHits);
-            Toggle toggle = new GameObject("Toggle").AddComponent<Toggle>();
-            toggle.OnSubmit(null);
-            Assert.False(toggle.isOn);
+            Assert.Equal((false, 0f, 0f, Vector2.zero), Controls(inventory));
 
             world.Click(string.Empty);
             world.Run("type m");
@@ -241,13 +257,18 @@ namespace DiscoveryJournal.Tests
             world.Run("key M", "scroll 2");
             Assert.False(player.InputTaken || controller.InputTaken);
             Assert.True(Hud.instance.m_crosshair.activeSelf);
-            Assert.Equal(2f, Resources.FindObjectsOfTypeAll<GameCamera>().Single().LastScroll);
-            toggle.OnSubmit(null);
-            Assert.True(toggle.isOn);
+            Assert.Equal(2f, camera.m_distance);
 
-            world.Run("key M", "key J", "back");
-            Assert.True(player.InputTaken && controller.InputTaken && Hud.instance.m_crosshair.activeSelf);
-            Assert.Equal((CursorLockMode.Locked, false), (Cursor.lockState, Cursor.visible));
+            world.Run("key M", "key J", "key Tab");
+            Assert.True(player.InputTaken && controller.InputTaken);
+            world.Run("click 1100 600", "key Space", "click 1200 665", "key RightArrow");
+            world.Run(pointerInput);
+            Assert.Equal((true, 0.1f, 0.5f, new Vector2(0f, -2f)), Controls(inventory));
+        }
+
+        static (bool, float, float, Vector2) Controls(InventoryGui inventory)
+        {
+            return (inventory.m_toggle.isOn, inventory.m_slider.value, inventory.m_scrollbar.value, inventory.m_scrollRect.contentPosition);
         }
 
         static IEnumerable<MethodBase> PatchedByPlugin()

@@ -60,9 +60,13 @@ public class InventoryGui : Singleton<InventoryGui>
     public bool m_craftButtonHeld;
     public ItemDrop.ItemData m_splitItem;
     public int m_splitAmount;
+    public Toggle m_toggle;
+    public Slider m_slider;
+    public Scrollbar m_scrollbar;
+    public ScrollRect m_scrollRect;
 
+    readonly List<GameObject> m_elements = new List<GameObject>();
     bool m_visible;
-    GameObject m_grid;
 
     public static bool IsVisible()
     {
@@ -79,18 +83,30 @@ public class InventoryGui : Singleton<InventoryGui>
     {
         base.Awake();
 
-        // The player's grid as a UI element in the lower-left quarter of the screen: a press on it
-        // picks up its first item, or puts down the one being dragged.
-        m_grid = new GameObject("InventoryGrid");
-        m_grid.AddComponent<RectTransform>().rect = new Rect(0f, 0f, 960f, 540f);
-        m_grid.AddComponent<Button>().onClick = () => OnSelectedItem(m_playerInventory.m_items.FirstOrDefault());
-        m_grid.SetActive(false);
+        // The screen's UI elements, in screen coordinates (y up) over the lower half: the player's
+        // grid in its left half (a press on it picks up its first item, or puts down the one
+        // being dragged), and a control of each kind beside it.
+        AddElement<Button>("InventoryGrid", new Rect(0f, 0f, 960f, 540f)).onClick =
+            () => OnSelectedItem(m_playerInventory.m_items.FirstOrDefault());
+        m_toggle = AddElement<Toggle>("Toggle", new Rect(1000f, 460f, 200f, 40f));
+        m_slider = AddElement<Slider>("Slider", new Rect(1000f, 400f, 400f, 30f));
+        m_scrollbar = AddElement<Scrollbar>("Scrollbar", new Rect(1860f, 40f, 30f, 460f));
+        m_scrollRect = AddElement<ScrollRect>("ScrollRect", new Rect(1000f, 40f, 800f, 320f));
     }
 
     protected override void OnDestroy()
     {
         base.OnDestroy();
-        Destroy(m_grid);
+        m_elements.ForEach(Destroy);
+    }
+
+    T AddElement<T>(string name, Rect area) where T : Component
+    {
+        GameObject element = new GameObject(name);
+        element.AddComponent<RectTransform>().rect = area;
+        element.SetActive(false);
+        m_elements.Add(element);
+        return element.AddComponent<T>();
     }
 
     void Update()
@@ -100,7 +116,7 @@ public class InventoryGui : Singleton<InventoryGui>
             m_visible = !m_visible;
         }
 
-        m_grid.SetActive(m_visible);
+        m_elements.ForEach(element => element.SetActive(m_visible));
         if (m_visible)
         {
             UpdateGamepad();
@@ -223,12 +239,12 @@ public class InventoryGui : Singleton<InventoryGui>
     }
 
     /// <summary>
-    /// The gamepad's select button (Space here) presses on the first slot.
+    /// The gamepad's select button presses on the first slot.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     void UpdateGamepad()
     {
-        if (Input.GetKeyDown(KeyCode.Space))
+        if (Input.GetKeyDown(KeyCode.JoystickButton0))
         {
             OnSelectedItem(m_playerInventory.m_items.FirstOrDefault());
         }

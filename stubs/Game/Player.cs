@@ -93,16 +93,10 @@ public class GameCamera : MonoBehaviour
 {
     public float m_distance = 4f;
 
-    /// <summary>
-    /// Stand-in only: the scroll the camera took this frame.
-    /// </summary>
-    public float LastScroll { get; private set; }
-
     void Update()
     {
         UpdateMouseCapture();
-        LastScroll = ZInput.GetMouseScrollWheel();
-        m_distance = Mathf.Clamp(m_distance - LastScroll, 1f, 10f);
+        m_distance = Mathf.Clamp(m_distance - ZInput.GetMouseScrollWheel(), 1f, 10f);
     }
 
     /// <summary>

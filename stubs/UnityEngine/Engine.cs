@@ -32,9 +32,14 @@ namespace UnityEngine
             QueuedEvents.Add(new Event { type = type, mousePosition = position });
         }
 
+        /// <summary>
+        /// The mouse wheel at the pointer, also as an IMGUI ScrollWheel event; as in Unity, the
+        /// event's delta has the opposite sign.
+        /// </summary>
         public static void QueueScroll(float amount)
         {
             _queuedScroll += amount;
+            QueuedEvents.Add(new Event { type = EventType.ScrollWheel, delta = new Vector2(0f, -amount) });
         }
 
         /// <summary>
@@ -53,10 +58,15 @@ namespace UnityEngine
                     Input.KeysDown.Add(queued.keyCode);
                     Input.KeysHeld.Add(queued.keyCode);
                 }
+                else if (queued.type == EventType.ScrollWheel)
+                {
+                    queued.mousePosition = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+                }
                 else
                 {
                     Input.mousePosition = new Vector2(queued.mousePosition.x, Screen.height - queued.mousePosition.y);
                     Input.MousePressed |= queued.type == EventType.MouseDown;
+                    Input.MouseHeld = queued.type != EventType.MouseUp;
                 }
             }
 

@@ -11,6 +11,7 @@ namespace UnityEngine
         MouseUp,
         MouseDrag,
         KeyDown,
+        ScrollWheel,
         Repaint,
         Used
     }
@@ -27,6 +28,8 @@ namespace UnityEngine
         public int button { get; set; }
 
         public Vector2 mousePosition { get; set; }
+
+        public Vector2 delta { get; set; }
 
         public KeyCode keyCode { get; set; }
 
@@ -47,6 +50,7 @@ namespace UnityEngine
 
     public static class GUI
     {
+        const float ScrollStep = 20f;
         static readonly Dictionary<int, string> ControlNames = new Dictionary<int, string>();
         // Each open scroll view: its area on screen, and the shift from its content to the screen.
         static readonly Stack<(Rect Clip, Vector2 Shift)> ScrollViews = new Stack<(Rect, Vector2)>();
@@ -210,7 +214,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Inside the view, the event's mouse position and what is drawn are in content
-        /// coordinates, shifted by the scroll position.
+        /// coordinates, shifted by the scroll position. The wheel over the view scrolls it by
+        /// ScrollStep a line.
         /// </summary>
         public static Vector2 BeginScrollView(
             Rect position,
@@ -221,6 +226,13 @@ namespace UnityEngine
             GUIStyle horizontalScrollbar,
             GUIStyle verticalScrollbar)
         {
+            Event current = Event.current;
+            if (current.type == EventType.ScrollWheel && Hit(position))
+            {
+                scrollPosition += new Vector2(current.delta.x * ScrollStep, current.delta.y * ScrollStep);
+                current.Use();
+            }
+
             scrollPosition.x = Mathf.Clamp(scrollPosition.x, 0f, Mathf.Max(0f, viewRect.width - position.width));
             scrollPosition.y = Mathf.Clamp(scrollPosition.y, 0f, Mathf.Max(0f, viewRect.height - position.height));
 

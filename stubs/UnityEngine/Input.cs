@@ -13,7 +13,12 @@ namespace UnityEngine
         Space,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         LeftShift,
-        RightShift
+        RightShift,
+        UpArrow,
+        DownArrow,
+        RightArrow,
+        LeftArrow,
+        JoystickButton0
     }
 
     public enum CursorLockMode
@@ -27,6 +32,7 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> KeysHeld = new HashSet<KeyCode>();
         internal static bool MousePressed;
+        internal static bool MouseHeld;
 
         /// <summary>
         /// In screen coordinates, with y up from the bottom edge.
@@ -48,6 +54,11 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button)
         {
             return button == 0 && MousePressed;
+        }
+
+        public static bool GetMouseButton(int button)
+        {
+            return button == 0 && MouseHeld;
         }
     }
 

@@ -44,7 +44,7 @@ namespace UnityEngine.UI
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateDrag(PointerEventData eventData, Camera cam)
+        internal void UpdateDrag(PointerEventData eventData, Camera cam)
         {
             RectTransform area = gameObject.GetComponent<RectTransform>();
             value = Mathf.Clamp01((eventData.position.x - area.rect.x) / area.rect.width);
@@ -62,7 +62,7 @@ namespace UnityEngine.UI
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateDrag(PointerEventData eventData)
+        internal void UpdateDrag(PointerEventData eventData)
         {
             UpdateDrag(gameObject.GetComponent<RectTransform>(), eventData.position, null);
         }
