@@ -16,6 +16,11 @@ namespace UnityEngine
         public static List<DrawnControl> Drawn { get; } = new List<DrawnControl>();
 
         /// <summary>
+        /// The pointer in GUI coordinates (top-left origin).
+        /// </summary>
+        static Vector2 GuiMouse => new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+
+        /// <summary>
         /// A key pressed and released within the next frame; shift is held for that frame.
         /// </summary>
         public static void QueueKey(KeyCode key, char character = '\0', bool shift = false)
@@ -60,7 +65,7 @@ namespace UnityEngine
                 }
                 else if (queued.type == EventType.ScrollWheel)
                 {
-                    queued.mousePosition = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+                    queued.mousePosition = GuiMouse;
                 }
                 else
                 {
@@ -84,8 +89,7 @@ namespace UnityEngine
             CallAll("Update");
             CallAll("LateUpdate");
 
-            Vector2 guiMouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
-            events.Add(new Event { type = EventType.Repaint, mousePosition = guiMouse });
+            events.Add(new Event { type = EventType.Repaint, mousePosition = GuiMouse });
             foreach (Event current in events)
             {
                 if (current.type == EventType.Repaint)
