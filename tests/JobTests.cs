@@ -111,6 +111,13 @@ namespace DiscoveryJournal.Tests
             Hud.instance.m_buildUi.SearchFieldFocused = false;
             world.Run("back");
             Assert.False(world.Shows("DISCOVERY JOURNAL"));
+
+            // J and Shift+J typed into the journal's own search field stay in the field.
+            world.Run("key J");
+            world.Click(string.Empty);
+            world.Run("type jam", "key J shift");
+            Assert.True(world.Shows("jam"));
+            Assert.False(world.Shows("MOVE DISCOVERIES"));
         }
 
         [Fact]

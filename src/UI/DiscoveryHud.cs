@@ -1107,7 +1107,8 @@ namespace DiscoveryJournal.UI
         static bool CanProcessJournalHotkeys()
         {
             return Player.m_localPlayer != null
-                && !IsHigherPriorityUiActive();
+                && !IsHigherPriorityUiActive()
+                && !IsSearchFocused;
         }
 
         void OpenJournalWindow()
