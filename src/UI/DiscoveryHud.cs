@@ -582,27 +582,27 @@ namespace DiscoveryJournal.UI
 
             try
             {
-                float thumbnailRightInset = Scale(5f);
+                float rowY = Scale(5f);
                 // Sorting a copy leaves the manager's own order untouched for Default mode and for
                 // other readers.
-                var filteredEntries = new List<DiscoveryEntry>(DiscoveryManager.Entries);
+                var sortedEntries = new List<DiscoveryEntry>(DiscoveryManager.Entries);
                 if (_selectedSortMode == DiscoverySortMode.Ascending)
                 {
                     // string.Compare without options uses the current culture, so order follows
                     // the displayed localized names.
-                    filteredEntries.Sort((a, b) =>
+                    sortedEntries.Sort((a, b) =>
                     {
                         return string.Compare(GetLocalizedName(a.LocalizationKey), GetLocalizedName(b.LocalizationKey));
                     });
                 }
                 else if (_selectedSortMode == DiscoverySortMode.Descending)
                 {
-                    filteredEntries.Sort((a, b) =>
+                    sortedEntries.Sort((a, b) =>
                     {
                         return string.Compare(GetLocalizedName(b.LocalizationKey), GetLocalizedName(a.LocalizationKey));
                     });
                 }
-                foreach(var entry in filteredEntries)
+                foreach(var entry in sortedEntries)
                 {
                     if(entry.Type != _selectedType)
                     {
@@ -619,12 +619,12 @@ namespace DiscoveryJournal.UI
                     {
                         DrawEntryRow(
                             entry,
-                            thumbnailRightInset,
+                            rowY,
                             contentRect.width);
 
                         // Advances by one row height. Together with its starting value of 5 scaled
                         // pixels, this is the y of the next matching row.
-                        thumbnailRightInset += entryHeight;
+                        rowY += entryHeight;
                     }
                 }
             }
@@ -685,27 +685,27 @@ namespace DiscoveryJournal.UI
                 height - Scale(4f));
 
             var currentEvent = Event.current;
-            Texture2D hoverTexture;
+            Texture2D backgroundTexture;
 
             // Hover is tested per row from the event's mouse position. Inside the scroll view that
             // position is already in content coordinates.
             if (currentEvent != null
                 && rowRect.Contains(currentEvent.mousePosition))
             {
-                hoverTexture = entry.IsRead
+                backgroundTexture = entry.IsRead
                     ? _entryHoverTexture
                     : _entryUnreadHoverTexture;
             }
             else
             {
-                hoverTexture = entry.IsRead
+                backgroundTexture = entry.IsRead
                     ? _entryNormalTexture
                     : _entryUnreadTexture;
             }
 
             GUI.DrawTexture(
                 rowRect,
-                hoverTexture,
+                backgroundTexture,
                 ScaleMode.StretchToFill,
                 true);
 
