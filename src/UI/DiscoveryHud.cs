@@ -529,8 +529,8 @@ namespace DiscoveryJournal.UI
 
             // Unscaled: x 25, y 205, width 620 − 50 = 570, height 430 − 230 = 200.
             var scrollRect = new Rect(
-                windowX + Scale(25f),
-                windowY + Scale(205f),
+                windowX + Scale(ContentLeftInset),
+                windowY + Scale(ContentListY),
                 width - Scale(50f),
                 height - Scale(230f));
 
@@ -1922,8 +1922,8 @@ namespace DiscoveryJournal.UI
                 CreateRoundedButtonTexture(
                     190,
                     32,
-                    radius: 5,
-                    borderThickness: 1,
+                    radius: LauncherCornerRadius,
+                    borderThickness: LauncherBorderThickness,
                     fillColor: new Color(0.075f, 0.055f, 0.035f, 0.92f),
                     borderColor: new Color(0.42f, 0.30f, 0.16f, 1f));
 
@@ -1931,8 +1931,8 @@ namespace DiscoveryJournal.UI
                 CreateRoundedButtonTexture(
                     190,
                     32,
-                    radius: 5,
-                    borderThickness: 1,
+                    radius: LauncherCornerRadius,
+                    borderThickness: LauncherBorderThickness,
                     fillColor: new Color(0.16f, 0.10f, 0.045f, 0.97f),
                     borderColor: new Color(0.85f, 0.54f, 0.18f, 1f));
 
@@ -1940,8 +1940,8 @@ namespace DiscoveryJournal.UI
                 CreateRoundedButtonTexture(
                     190,
                     32,
-                    radius: 5,
-                    borderThickness: 1,
+                    radius: LauncherCornerRadius,
+                    borderThickness: LauncherBorderThickness,
                     fillColor: new Color(0.09f, 0.055f, 0.025f, 0.99f),
                     borderColor: new Color(0.95f, 0.64f, 0.24f, 1f));
         }
