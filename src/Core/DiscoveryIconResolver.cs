@@ -90,9 +90,7 @@ namespace DiscoveryJournal.Core
         {
             // FindObjectsOfTypeAll also returns inactive objects and loaded prefab assets, not
             // only pieces in the scene.
-            Piece[] pieces = Resources.FindObjectsOfTypeAll<Piece>();
-
-            foreach (Piece piece in pieces)
+            foreach (Piece piece in Resources.FindObjectsOfTypeAll<Piece>())
             {
                 if (piece == null)
                 {

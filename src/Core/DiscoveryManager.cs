@@ -22,11 +22,9 @@ namespace DiscoveryJournal.Core
         /// </summary>
         public static List<DiscoveryEntry> GetRecentEntries()
         {
-            int count = EntriesInternal.Count;
-
             List<DiscoveryEntry> recent = new List<DiscoveryEntry>();
 
-            for (int i = count - 1; i >= 0; i--)
+            for (int i = EntriesInternal.Count - 1; i >= 0; i--)
             {
                 recent.Add(EntriesInternal[i]);
 

@@ -6,7 +6,6 @@ using System.IO;
 using System.Collections.Generic;
 using DiscoveryJournal.Core;
 using DiscoveryJournal.Models;
-using DiscoveryJournal.UI;
 
 namespace DiscoveryJournal.UI
 {
@@ -437,8 +436,7 @@ namespace DiscoveryJournal.UI
 
         void DrawTab(Rect rect, string label, DiscoveryType type)
         {
-            var count = CountEntries(type);
-            var text = $"{label} ({count})";
+            var text = $"{label} ({CountEntries(type)})";
 
             var style = _selectedType == type
                 ? _selectedTabStyle
@@ -1332,11 +1330,10 @@ namespace DiscoveryJournal.UI
                     ? $"NEW DISCOVERIES +{unreadCount}"
                     : "DISCOVERIES";
 
-            var rect = _launcherRect;
             var currentEvent = Event.current;
 
             bool mouseOver = currentEvent != null
-                && rect.Contains(currentEvent.mousePosition);
+                && _launcherRect.Contains(currentEvent.mousePosition);
 
             bool cursorVisible = Cursor.visible;
 
